@@ -32,7 +32,7 @@ namespace ClassroomWinAppService
     public partial class Form1 : Form
     {
         /// <summary>
-        /// Not assigned in this file.
+        /// Assigned in Program.Main.
         /// </summary>
         public static Mutex sharedMutex;
         private string updaterPath = Path.GetDirectoryName(Application.ExecutablePath) + "\\updater.exe";
@@ -156,7 +156,7 @@ namespace ClassroomWinAppService
         /// <summary>
         /// The watcher is started before the hub is built, so a login saved later updates
         /// AppVariable.Client. It does not build a connection, though; only the reconnect timer
-        /// does that.
+        /// does that. A first start that fails leaves the retries to the reconnect timer.
         /// </summary>
         protected override async void OnLoad(EventArgs e)
         {
@@ -164,6 +164,10 @@ namespace ClassroomWinAppService
 
             BackgroundDirectoryWatcher();
             InitSignalR();
+            if (!await ConnectSignalrServer() && connection != null)
+            {
+                tmrReConnectServer.Start();
+            }
         }
 
         private void InitSignalR()
@@ -373,6 +377,7 @@ namespace ClassroomWinAppService
 
         private void WriteServerStatus(string text)
         {
+            Log.EventLogu(text);
         }
 
         private void Form1_Shown(object sender, EventArgs e)

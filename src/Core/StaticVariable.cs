@@ -1,7 +1,8 @@
 namespace ClassroomWinAppService.Core
 {   
     /// <summary>
-    /// Not set in these files; SocketUrl is used as the hub base URL.
+    /// SocketUrl is set by Program.Main from Ayarlar.ini (LocalSettings, SocketUrl) and used as the
+    /// hub base URL.
     /// </summary>
     public static class StaticVariable
     {
