@@ -11,6 +11,7 @@ using System.Text;
 using Microsoft.AspNetCore.SignalR.Client;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Runtime.CompilerServices;
 using ClassroomWinAppService.Core;
 
 namespace ClassroomWinAppService
@@ -186,12 +187,13 @@ namespace ClassroomWinAppService
             _clientModel.SchoolFullName = AppVariable.Client.SchoolFullName;
 
             string clientCredential = JsonConvert.SerializeObject(_clientModel);
-            // The JSON is concatenated into the query string without URL encoding.
-            string url = StaticVariable.SocketUrl + "/prosocket?classroom=" + clientCredential + "&token=" + AppVariable.Client.Token;
+            // The JSON is URL-encoded, so '&', '+' or '#' in the school name stays in the value.
+            string url = StaticVariable.SocketUrl + "/prosocket?classroom=" + Uri.EscapeDataString(clientCredential) + "&token=" + AppVariable.Client.Token;
             connection = new HubConnectionBuilder()
                 .WithUrl(url, options =>
                 {
-                    options.Headers.Add("ClientModel", JsonConvert.SerializeObject(_clientModel));
+                    // Non-ASCII letters go as \u escapes, since a header value takes ASCII only.
+                    options.Headers.Add("ClientModel", JsonConvert.SerializeObject(_clientModel, new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeNonAscii }));
                 })
                 .Build();
 
@@ -222,9 +224,16 @@ namespace ClassroomWinAppService
             // ModulStart.
             connection.On<bool>("restartAppWas", (data) =>
             {
-                if (data)
+                try
                 {
-                    ModulStart();
+                    if (data)
+                    {
+                        ModulStart();
+                    }
+                }
+                catch (Exception a)
+                {
+                    Log.HataLoguYaz(a.ToString(), "restartAppWas");
                 }
             });
 
@@ -281,10 +290,13 @@ namespace ClassroomWinAppService
             }
             catch (Exception a)
             {
-
+                Log.HataLoguYaz(a.ToString(), "timerSinifModuluKontrol_Tick");
             }
         }
 
+        // The timer and the hub's restartAppWas call it from different threads; one at a time,
+        // so the 20-second guard holds.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void ModulStart()
         {
             Process[] ps2 = Process.GetProcesses();
@@ -307,7 +319,7 @@ namespace ClassroomWinAppService
                 {
                     var updaterVersiyon = new Version("1.0.0.6");
                     // Throws if updater.exe is missing or has no file version; the timer's catch
-                    // hides that exception.
+                    // writes that to LogError.txt.
                     var isletimSistemiVersiyon = new Version(FileVersionInfo.GetVersionInfo(updaterPath).FileVersion);
 
                     //Sınıf modülü yoksa ve updater.exe çalışmıyorsa kendi dosya yolundan bulup başlatıyoruz...

@@ -28,9 +28,9 @@ namespace ClassroomWinAppService.Tests
                 using (var hub = Running.Hub(port))
                 {
                     Assert.True(Running.Until(() => hub.Output.Contains("connected "), 40));
-                    string client = "{\"Username\":\"sinif1@12345:was\",\"SchoolCode\":\"12345\",\"SchoolFullName\":\"Ornek Okulu\",\"DesktopName\":\"" + Environment.MachineName + "\",\"Type\":\"SinifService\",\"Version\":\"1.0.0\"}";
+                    string client = "{\"Username\":\"sinif1@12345:was\",\"SchoolCode\":\"12345\",\"SchoolFullName\":\"Örnek Okulu\",\"DesktopName\":\"" + Environment.MachineName + "\",\"Type\":\"SinifService\",\"Version\":\"1.0.0\"}";
                     string line = hub.Output.Split('\n').First(l => l.StartsWith("connected "));
-                    Assert.Equal("connected " + line.Split(' ')[1] + " classroom=" + client + " token=jeton1 ClientModel=" + client, line.TrimEnd());
+                    Assert.Equal("connected " + line.Split(' ')[1] + " classroom=" + client + " token=jeton1 ClientModel=" + client.Replace("Ö", "\\u00d6"), line.TrimEnd());
                     Assert.True(Running.Until(() => app.Read("Event.txt").Contains("Bağlantı kuruldu - " + line.Split(' ')[1]), 10));
                 }
             }

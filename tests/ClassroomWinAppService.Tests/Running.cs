@@ -77,7 +77,7 @@ namespace ClassroomWinAppService.Tests
         /// <summary>A stored login as LoginInfoPass holds it: Base64 JSON with two characters put in after the third.</summary>
         public static string Login(string userName)
         {
-            string json = "{\"SchoolFullName\":\"Ornek Okulu\",\"UserName\":\"" + userName + "\",\"Token\":\"jeton1\"}";
+            string json = "{\"SchoolFullName\":\"Örnek Okulu\",\"UserName\":\"" + userName + "\",\"Token\":\"jeton1\"}";
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).Insert(3, "xx");
         }
 
