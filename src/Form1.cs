@@ -318,8 +318,8 @@ namespace ClassroomWinAppService
                 if (!ps2.Where(t => t.ProcessName == "ClassroomWinApp").Any())
                 {
                     var updaterVersiyon = new Version("1.0.0.6");
-                    // Throws if updater.exe is missing or has no file version; the timer's catch
-                    // writes that to LogError.txt.
+                    // Throws if updater.exe is missing or has no file version; the catches in its
+                    // two callers write that to LogError.txt.
                     var isletimSistemiVersiyon = new Version(FileVersionInfo.GetVersionInfo(updaterPath).FileVersion);
 
                     //Sınıf modülü yoksa ve updater.exe çalışmıyorsa kendi dosya yolundan bulup başlatıyoruz...
