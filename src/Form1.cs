@@ -52,7 +52,7 @@ namespace ClassroomWinAppService
         /// rebuilds the connection only while it is below 10, since integer division gives 0 only
         /// for 0..9.
         /// </summary>
-        int connectedRetyCount = 1;
+        int connectedRetryCount = 1;
 
         public Form1()
         {
@@ -205,7 +205,7 @@ namespace ClassroomWinAppService
             };
             connection.Reconnecting += error =>
             {
-                WriteServerStatus("Yeniden bağlanıyor. " + connectedRetyCount.ToString());
+                WriteServerStatus("Yeniden bağlanıyor. " + connectedRetryCount.ToString());
                 return Task.CompletedTask;
             };
 
@@ -244,7 +244,7 @@ namespace ClassroomWinAppService
         {
             try
             {
-                if (connectedRetyCount / 10 == 0)
+                if (connectedRetryCount / 10 == 0)
                 {
                     if (connection != null)
                     {
@@ -264,7 +264,7 @@ namespace ClassroomWinAppService
                 WriteServerStatus("Bağlantı kuruldu - " + connection.ConnectionId);
                 // A successful start resets the counter to 0, so the next failure sequence begins
                 // rebuilding again.
-                connectedRetyCount = 0;
+                connectedRetryCount = 0;
                 return true;
             }
             catch (Exception)
@@ -352,14 +352,14 @@ namespace ClassroomWinAppService
                 if (string.IsNullOrWhiteSpace(connection.ConnectionId))
                 {
                     tmrReConnectServer.Stop();
-                    connectedRetyCount++;
+                    connectedRetryCount++;
                     if (!await ConnectSignalrServer())
                     {
-                        WriteServerStatus("Yeniden bağlanıyor. " + connectedRetyCount.ToString());
+                        WriteServerStatus("Yeniden bağlanıyor. " + connectedRetryCount.ToString());
                     }
                     if (connection.State == HubConnectionState.Connected)
                     {
-                        connectedRetyCount = 1;
+                        connectedRetryCount = 1;
                     }
 
                 }
