@@ -231,9 +231,9 @@ namespace ClassroomWinAppService
                         ModulStart();
                     }
                 }
-                catch (Exception a)
+                catch (Exception ex)
                 {
-                    Log.HataLoguYaz(a.ToString(), "restartAppWas");
+                    Log.HataLoguYaz(ex.ToString(), "restartAppWas");
                 }
             });
 
@@ -288,9 +288,9 @@ namespace ClassroomWinAppService
                     LogYaz("Macadresi algılanamadı !");
                 }
             }
-            catch (Exception a)
+            catch (Exception ex)
             {
-                Log.HataLoguYaz(a.ToString(), "timerSinifModuluKontrol_Tick");
+                Log.HataLoguYaz(ex.ToString(), "timerSinifModuluKontrol_Tick");
             }
         }
 
@@ -299,7 +299,7 @@ namespace ClassroomWinAppService
         [MethodImpl(MethodImplOptions.Synchronized)]
         private void ModulStart()
         {
-            Process[] ps2 = Process.GetProcesses();
+            Process[] processes = Process.GetProcesses();
 
             // After 20 seconds the guard expires, and the updater may be launched again.
             if ((DateTime.Now - sonCalistirilmaZamani).TotalSeconds > 20)
@@ -313,17 +313,17 @@ namespace ClassroomWinAppService
             }
 
             // The updater is launched only when neither it nor the classroom module is running.
-            if (!ps2.Where(t => t.ProcessName == "Updater").Any())
+            if (!processes.Where(t => t.ProcessName == "Updater").Any())
             {
-                if (!ps2.Where(t => t.ProcessName == "ClassroomWinApp").Any())
+                if (!processes.Where(t => t.ProcessName == "ClassroomWinApp").Any())
                 {
                     var updaterVersiyon = new Version("1.0.0.6");
                     // Throws if updater.exe is missing or has no file version; the catches in its
                     // two callers write that to LogError.txt.
-                    var isletimSistemiVersiyon = new Version(FileVersionInfo.GetVersionInfo(updaterPath).FileVersion);
+                    var updaterDosyaVersiyon = new Version(FileVersionInfo.GetVersionInfo(updaterPath).FileVersion);
 
                     //Sınıf modülü yoksa ve updater.exe çalışmıyorsa kendi dosya yolundan bulup başlatıyoruz...
-                    if (isletimSistemiVersiyon > updaterVersiyon)
+                    if (updaterDosyaVersiyon > updaterVersiyon)
                     {
                         sonYirmiSaniyeIcindeCalistiMi = true;
                         sonCalistirilmaZamani = DateTime.Now;
@@ -370,7 +370,7 @@ namespace ClassroomWinAppService
                     WriteServerStatus("Bağlı değil");
                 }
             }
-            catch (Exception a)
+            catch (Exception)
             {
             }
             finally
