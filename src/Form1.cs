@@ -78,7 +78,7 @@ namespace ClassroomWinAppService
             }
             else
             {
-                IniFile.Write("LocalSettings", "AutoStart", (true).ToString());
+                IniFile.Write("LocalSettings", "AutoStart", true.ToString());
             }
 
             var localSchool = IniFile.Read("LocalSettings", "LoginInfoPass");
