@@ -30,7 +30,7 @@ namespace ClassroomWinAppService.Tools
             // blob.
             StringBuilder degeriniAl = new StringBuilder(2255);
             // A missing key or missing file yields an empty string.
-            GetPrivateProfileString(bölüm, başlık, "", degeriniAl, 2255, filePath);
+            GetPrivateProfileString(bölüm, başlık, "", degeriniAl, degeriniAl.Capacity, filePath);
             return degeriniAl.ToString();
         }
     }
