@@ -17,7 +17,7 @@ namespace ClassroomWinAppService.Tools
         private static extern long WritePrivateProfileString(string bölüm, string başlık, string değer, string dosyayolu);
 
         [DllImport("kernel32")]
-        private static extern int GetPrivateProfileString(string bölüm, string başlık, string bağıntı, StringBuilder düzen, int boyut, string dosyayolu);
+        private static extern int GetPrivateProfileString(string bölüm, string başlık, string varsayılan, StringBuilder dönenDeğer, int boyut, string dosyayolu);
 
         public static void Write(string bölüm, string başlık, string değer)
         {
